@@ -1,4 +1,3 @@
-using Config;
 using MySql.Data.MySqlClient;
 using System;
 using System.Data;
@@ -80,7 +79,7 @@ namespace DBNfce
                         // Rows that existed before the column was added are assigned to the
                         // configured company, so its counter is still found afterwards. The value
                         // is an int, so splicing it into the text cannot change the statement.
-                        updateCmd.CommandText = @"UPDATE nnfce SET EMPRESA = {empresa}".Replace("{empresa}", Config.Config.config.empresa.ToString());
+                        updateCmd.CommandText = @"UPDATE nnfce SET EMPRESA = {empresa}".Replace("{empresa}", Config.config.empresa.ToString());
                         updateCmd.ExecuteNonQuery();
                     }
                 }
@@ -101,8 +100,8 @@ namespace DBNfce
                 
                 var cmd = (db.CreateCommand());
                 cmd.CommandText = @"SELECT * FROM nnfce WHERE CODIMP = ?codimp AND EMPRESA = ?empresa";
-                cmd.Parameters.Add("?codimp", MySqlDbType.Int32).Value = Config.Config.config.codImp;
-                cmd.Parameters.Add("?empresa", MySqlDbType.Int32).Value = Config.Config.config.empresa;
+                cmd.Parameters.Add("?codimp", MySqlDbType.Int32).Value = Config.config.codImp;
+                cmd.Parameters.Add("?empresa", MySqlDbType.Int32).Value = Config.config.empresa;
 
                 var reader = cmd.ExecuteReader();
                 // Only the existence of a row matters, so the loop stops after the first read.
@@ -127,9 +126,9 @@ namespace DBNfce
 
                 var cmd = db.CreateCommand();
                 cmd.CommandText = "INSERT INTO nnfce (CODIMP,NUMERO,EMPRESA) VALUES (?codimp,?numero,?empresa)";
-                cmd.Parameters.Add("?codimp", MySqlDbType.Int32).Value = Config.Config.config.codImp;
+                cmd.Parameters.Add("?codimp", MySqlDbType.Int32).Value = Config.config.codImp;
                 cmd.Parameters.Add("?numero", MySqlDbType.Int32).Value = numero;
-                cmd.Parameters.Add("?empresa", MySqlDbType.Int32).Value = Config.Config.config.empresa;
+                cmd.Parameters.Add("?empresa", MySqlDbType.Int32).Value = Config.config.empresa;
                 cmd.ExecuteNonQuery();
                  
             }
@@ -148,8 +147,8 @@ namespace DBNfce
                 // nothing happens and no error is raised.
                 cmd.CommandText = "UPDATE nnfce SET NUMERO = ?numero WHERE CODIMP = ?codimp AND EMPRESA = ?empresa";
                 cmd.Parameters.Add("?numero", MySqlDbType.Int32).Value = numero;
-                cmd.Parameters.Add("?codimp", MySqlDbType.Int32).Value = Config.Config.config.codImp;
-                cmd.Parameters.Add("?empresa", MySqlDbType.Int32).Value = Config.Config.config.empresa;
+                cmd.Parameters.Add("?codimp", MySqlDbType.Int32).Value = Config.config.codImp;
+                cmd.Parameters.Add("?empresa", MySqlDbType.Int32).Value = Config.config.empresa;
                 cmd.ExecuteNonQuery();
                  
 
@@ -173,8 +172,8 @@ namespace DBNfce
 
                 var cmd = db.CreateCommand();
                 cmd.CommandText = "SELECT * FROM nnfce WHERE CODIMP = ?codimp AND EMPRESA = ?empresa LIMIT 1";
-                cmd.Parameters.Add("?codimp", MySqlDbType.Int32).Value = Config.Config.config.codImp;
-                cmd.Parameters.Add("?empresa", MySqlDbType.Int32).Value = Config.Config.config.empresa;
+                cmd.Parameters.Add("?codimp", MySqlDbType.Int32).Value = Config.config.codImp;
+                cmd.Parameters.Add("?empresa", MySqlDbType.Int32).Value = Config.config.empresa;
 
                 var reader = cmd.ExecuteReader();
                 while (reader.Read())
@@ -201,8 +200,8 @@ namespace DBNfce
                 // The increment is done in SQL, so the value never makes a round trip through the
                 // client. Nothing happens when there is no counter row.
                 cmd.CommandText = "UPDATE nnfce SET NUMERO = (NUMERO + 1) WHERE CODIMP = ?codimp AND EMPRESA = ?empresa";
-                cmd.Parameters.Add("?codimp", MySqlDbType.Int32).Value = Config.Config.config.codImp;
-                cmd.Parameters.Add("?empresa", MySqlDbType.Int32).Value = Config.Config.config.empresa;
+                cmd.Parameters.Add("?codimp", MySqlDbType.Int32).Value = Config.config.codImp;
+                cmd.Parameters.Add("?empresa", MySqlDbType.Int32).Value = Config.config.empresa;
                 cmd.ExecuteNonQuery();
                  
             }
@@ -224,8 +223,8 @@ namespace DBNfce
 
                 var cmd = db.CreateCommand();
                 cmd.CommandText = "SELECT MAX(CUPOM) AS CUPOM FROM tslv010 WHERE NFCE = 1 AND AUTORIZADO = 1 AND CODIMP = ?codimp AND EMPRESA = ?empresa";
-                cmd.Parameters.Add("?codimp", MySqlDbType.Int32).Value = Config.Config.config.codImp;
-                cmd.Parameters.Add("?empresa", MySqlDbType.Int32).Value = Config.Config.config.empresa;
+                cmd.Parameters.Add("?codimp", MySqlDbType.Int32).Value = Config.config.codImp;
+                cmd.Parameters.Add("?empresa", MySqlDbType.Int32).Value = Config.config.empresa;
 
                 var reader = cmd.ExecuteReader();
                 while (reader.Read())

@@ -1,4 +1,3 @@
-using Config;
 using MySql.Data.MySqlClient;
 using System;
 using System.Data;
@@ -96,10 +95,10 @@ namespace DBNfce
                 cmd.CommandText = "INSERT INTO nnfce2 (NUMERO,CHAVE,SERIE,IMP,SEQ_VENDA,EMPRESA) VALUES (?numero,?chave,?serie,?imp,?venda,?empresa)";
                 cmd.Parameters.Add("?numero", MySqlDbType.Int32).Value = numero;
                 cmd.Parameters.Add("?chave", MySqlDbType.VarChar).Value = chave;
-                cmd.Parameters.Add("?serie", MySqlDbType.Int32).Value = Config.Config.config.serie;
-                cmd.Parameters.Add("?imp", MySqlDbType.Int32).Value = Config.Config.config.codImp;
+                cmd.Parameters.Add("?serie", MySqlDbType.Int32).Value = Config.config.serie;
+                cmd.Parameters.Add("?imp", MySqlDbType.Int32).Value = Config.config.codImp;
                 cmd.Parameters.Add("?venda", MySqlDbType.Int32).Value = seqVenda;
-                cmd.Parameters.Add("?empresa", MySqlDbType.Int32).Value = Config.Config.config.empresa;
+                cmd.Parameters.Add("?empresa", MySqlDbType.Int32).Value = Config.config.empresa;
 
                 cmd.ExecuteNonQuery();
                  

@@ -1,4 +1,3 @@
-using Config;
 using MySql.Data.MySqlClient;
 using System.Data;
 
@@ -22,7 +21,7 @@ namespace DBNfce
                 var cmd = (db.CreateCommand());
                 // The company code is an int taken from configuration, so interpolating it cannot
                 // add SQL text.
-                cmd.CommandText = $"SELECT * FROM tsc008a WHERE EMPCOD = {Config.Config.config.empresa}";
+                cmd.CommandText = $"SELECT * FROM tsc008a WHERE EMPCOD = {Config.config.empresa}";
 
                 var reader = (cmd.ExecuteReader());
                 // If several rows share EMPCOD, the last one read is returned.
