@@ -95,6 +95,10 @@ namespace PelmeNo
 
         private void Form1_Load(object sender, EventArgs e)
         {
+            // Mono raises Load again when hiding the form recreates its handle: the set-up, and
+            // its timer, must run only once.
+            if (t1 != null) return;
+
             try
             {
 
