@@ -298,8 +298,8 @@ namespace PelmeNo
             List<Det> dets;
             bool novaIteracao = false;
 
-            // Every pass starts from zero and from the full receipt discount, so a restarted pass
-            // does not count values from the pass that was abandoned.
+            // Every pass starts from zero and from the full receipt discount and surcharge, so a
+            // restarted pass does not count values from the pass that was abandoned.
             do
             {
                 //Zerando totais
@@ -312,6 +312,7 @@ namespace PelmeNo
                 vicmsMonoRet = 0d;
                 pagTotal = 0d;
                 desconto = descontoTotal;
+                acrescim = cupom.ACRESCIM;
                 vPisTotal = 0d;
                 vCofTotal = 0d;
                 //Zerando IBS/CBS
