@@ -20,8 +20,11 @@ namespace Unimake.Business.Security
             store.Open(OpenFlags.ReadOnly);
             try
             {
-                X509Certificate2 certificado = store.Certificates.Cast<X509Certificate2>()
-                    .FirstOrDefault(c => string.Equals(c.SerialNumber, serial, StringComparison.OrdinalIgnoreCase));
+                // Mono gives SerialNumber with its bytes reversed, and GetSerialNumber() in the order
+                // that openssl, certmgr and Windows show.
+                X509Certificate2 certificado = store.Certificates.Cast<X509Certificate2>().FirstOrDefault(c =>
+                    string.Equals(c.SerialNumber, serial, StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(BitConverter.ToString(c.GetSerialNumber()).Replace("-", ""), serial, StringComparison.OrdinalIgnoreCase));
                 return certificado ?? throw new Exception("Certificado digital de série " + serial + " não encontrado.");
             }
             finally
