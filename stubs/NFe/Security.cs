@@ -64,7 +64,7 @@ namespace Unimake.Business.DFe.Security
 
     internal static class Assinatura
     {
-        private const string NamespaceDSig = "http://www.w3.org/2000/09/xmldsig#";
+        internal const string NamespaceDSig = "http://www.w3.org/2000/09/xmldsig#";
 
         /// <summary>Signs every element named tag (by its Id) and puts the Signature after it.</summary>
         internal static XmlDocument Assinar(XmlDocument doc, string tag, X509Certificate2 certificado)

@@ -134,7 +134,7 @@ namespace Unimake.Business.DFe.Servicos
                 prot.CStat = 100;
                 prot.XMotivo = "Autorizado o uso da NF-e";
                 prot.NProt = NovoProtocolo(registro, inf.Ide.CUF);
-                prot.DigVal = Assinatura.BuscarAssinatura(elemento).GetElementsByTagName("DigestValue", "http://www.w3.org/2000/09/xmldsig#")[0].InnerText;
+                prot.DigVal = Assinatura.BuscarAssinatura(elemento).GetElementsByTagName("DigestValue", Assinatura.NamespaceDSig)[0].InnerText;
                 registro.Notas.Add(new Nota { Chave = chave, Protocolo = prot.NProt });
                 Gravar(registro);
             }
