@@ -9,11 +9,6 @@ namespace Tests
 {
     public class DBNfceTests
     {
-        private static int Colunas(string tabela, string coluna)
-        {
-            return Valor<int>("SELECT COUNT(*) FROM information_schema.columns WHERE table_schema = 'nfce' AND table_name = @0 AND column_name = @1", tabela, coluna);
-        }
-
         [Fact]
         public void ContadoresNnfceENnfce2()
         {

@@ -27,7 +27,7 @@ namespace Tests
             typeof(Form1).GetMethod(metodo, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, argumentos);
         }
 
-        private static Dictionary<string, object> Venda(int seq)
+        private static Dictionary<string, object> VendaGravada(int seq)
         {
             return Linha("SELECT * FROM tslv010 WHERE SEQ = @0", seq);
         }
@@ -63,11 +63,11 @@ namespace Tests
         public void AutorizaComONumeroDaVendaEGuardaARejeicao()
         {
             Limpar();
-            int seq = Ambiente.Venda("000123", 25.0);
+            int seq = Venda("000123", 25.0);
             using (Form1 form = Iniciar())
             {
                 Chamar(form, "AutorizacaoCupom");
-                Dictionary<string, object> venda = Venda(seq);
+                Dictionary<string, object> venda = VendaGravada(seq);
                 string chave = (string)venda["CHAVE"];
                 Assert.Equal(1, venda["AUTORIZADO"]);
                 Assert.StartsWith("35" + DateTime.Now.ToString("yyMM") + Cnpj + "65001000000123", chave);
@@ -80,9 +80,9 @@ namespace Tests
                 Assert.Equal(seq, Valor<int>("SELECT SEQ_VENDA FROM nnfce2 WHERE CHAVE = @0", chave));
 
                 // The same number again, under another key: refused, and the reason stored.
-                int repetida = Ambiente.Venda("000123", 25.0);
+                int repetida = Venda("000123", 25.0);
                 Chamar(form, "AutorizacaoCupom");
-                venda = Venda(repetida);
+                venda = VendaGravada(repetida);
                 Assert.Equal(2, venda["AUTORIZADO"]);
                 Assert.Equal("Rejeição: Duplicidade de NF-e, com diferença na Chave de Acesso [chNFe:" + chave + "]", venda["RETSAT"]);
             }
@@ -93,11 +93,11 @@ namespace Tests
         {
             Limpar();
             Configurar(cpAut: "S", nCupom: 7);
-            int seq = Ambiente.Venda("000001");
+            int seq = Venda("000001");
             using (Form1 form = Iniciar())
             {
                 Chamar(form, "AutorizacaoCupom");
-                Dictionary<string, object> venda = Venda(seq);
+                Dictionary<string, object> venda = VendaGravada(seq);
                 Assert.Equal(new object[] { 1, "000007", 1 }, new[] { venda["AUTORIZADO"], venda["CUPOM"], venda["NFCE"] });
                 Assert.Equal(8, Valor<int>("SELECT NUMERO FROM nnfce"));
                 string chave = (string)venda["CHAVE"];
@@ -106,7 +106,7 @@ namespace Tests
                 Exec("UPDATE tslv010 SET AUTORIZADO = 0, CUPOM = '000001', CHAVE = '' WHERE SEQ = @0", seq);
                 Exec("UPDATE nnfce SET NUMERO = 7");
                 Chamar(form, "AutorizacaoCupom");
-                venda = Venda(seq);
+                venda = VendaGravada(seq);
                 Assert.Equal(new object[] { 1, "000007", chave }, new[] { venda["AUTORIZADO"], venda["CUPOM"], venda["CHAVE"] });
                 Assert.Equal(8, Valor<int>("SELECT NUMERO FROM nnfce"));
             }
@@ -116,8 +116,8 @@ namespace Tests
         public void CancelaEGuardaARecusa()
         {
             Limpar();
-            int seq = Ambiente.Venda("000010");
-            int recusada = Ambiente.Venda("000011");
+            int seq = Venda("000010");
+            int recusada = Venda("000011");
             int pagamento = Inserir("tslv010b", new { SEQ010 = seq, CODIGO = 1, VALOR = 10.0 });
             Inserir("tslv010b", new { SEQ010 = recusada, CODIGO = 1, VALOR = 10.0 });
             Inserir("tsm002a", new { SEQLANC = pagamento, TPLAN = "C" });
@@ -129,7 +129,7 @@ namespace Tests
                 Exec("UPDATE tslv010 SET PROTNFCE = '135000000000000' WHERE SEQ = @0", recusada);
                 Chamar(form, "CancelamentoCupom");
             }
-            Dictionary<string, object> venda = Venda(seq);
+            Dictionary<string, object> venda = VendaGravada(seq);
             Assert.Equal(new object[] { "S", "S", 1 }, new[] { venda["EXCLUI"], venda["CANC"], venda["SATCAN"] });
             Assert.Matches("^135[0-9]{12}$", (string)venda["CHAVECANC"]);
             Assert.Contains("<cStat>135</cStat>", (string)venda["ARQXMLCANC"]);
@@ -137,7 +137,7 @@ namespace Tests
             Assert.Equal(0, Valor<int>("SELECT COUNT(*) FROM tsm002a"));
             Assert.True(File.Exists(Xmls(venda["CHAVE"] + "_110111_01-proceventonfe.xml")));
 
-            venda = Venda(recusada);
+            venda = VendaGravada(recusada);
             Assert.Equal(new object[] { "", "", "Rejeição: Protocolo de Autorização de Uso difere do cadastrado" }, new[] { venda["EXCLUI"], venda["CANC"], venda["RETSATCANC"] });
             Assert.Equal(1, Valor<int>("SELECT COUNT(*) FROM tslv010b WHERE SEQ010 = @0", recusada));
         }
@@ -146,20 +146,20 @@ namespace Tests
         public void InutilizaERecusaNumeroUsado()
         {
             Limpar();
-            int livre = Ambiente.Venda("000020", autorizado: 4);
-            int usada = Ambiente.Venda("000021");
+            int livre = Venda("000020", autorizado: 4);
+            int usada = Venda("000021");
             using (Form1 form = Iniciar())
             {
                 Chamar(form, "AutorizacaoCupom");
                 Exec("UPDATE tslv010 SET AUTORIZADO = 4 WHERE SEQ = @0", usada);
                 Chamar(form, "Inutilizacao");
             }
-            Dictionary<string, object> venda = Venda(livre);
+            Dictionary<string, object> venda = VendaGravada(livre);
             Assert.Equal(new object[] { 1, 4 }, new[] { venda["INU"], venda["AUTORIZADO"] });
             Assert.Matches("^135[0-9]{12}$", (string)venda["INUPROT"]);
             Assert.True(File.Exists(Xmls("35" + DateTime.Now.ToString("yy") + Cnpj + "65001000000020000000020-procinutnfe.xml")));
 
-            venda = Venda(usada);
+            venda = VendaGravada(usada);
             Assert.Equal(new object[] { 0, 5, "" }, new[] { venda["INU"], venda["AUTORIZADO"], venda["INUPROT"] });
             Assert.Contains("Erro ao inutilizar cupom " + usada + ": Rejeição: Um número da faixa já foi utilizado", LogGravado());
         }
