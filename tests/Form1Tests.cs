@@ -75,6 +75,7 @@ namespace Tests
                 Assert.Matches("^135[0-9]{12}$", (string)venda["PROTNFCE"]);
                 Assert.StartsWith("https://www.nfce.fazenda.sp.gov.br/NFCeConsultaPublica/Paginas/ConsultaQRCode.aspx?p=" + chave + "|2|1|1|", (string)venda["QRCODE"]);
                 Assert.Contains("<cStat>100</cStat>", (string)venda["ARQXML"]);
+                Assert.Contains("<vNF>25.00</vNF>", (string)venda["ARQXML"]);
                 Assert.Equal("1", venda["SERIENFCE"]);
                 Assert.True(File.Exists(Xmls(chave + "-procnfe.xml")));
                 Assert.Equal(seq, Valor<int>("SELECT SEQ_VENDA FROM nnfce2 WHERE CHAVE = @0", chave));

@@ -1,7 +1,10 @@
 // Stand-in for the NFe/NFC-e library's XML base and helper: the model classes of this folder are
-// written and read with XmlSerializer in the NFe namespace of the 4.00 layout.
+// written and read with XmlSerializer in the NFe namespace of the 4.00 layout, each decimal in the
+// layout's form (its elements are the ones named v, q, p or adRem and a capital).
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Serialization;
 using Unimake.Business.DFe.Xml;
@@ -23,7 +26,20 @@ namespace Unimake.Business.DFe.Xml
             }
             var doc = new XmlDocument();
             doc.LoadXml(texto.ToString());
+            foreach (XmlElement elemento in doc.GetElementsByTagName("*"))
+            {
+                if (Regex.IsMatch(elemento.LocalName, "^(v|q|p|adRem)[A-Z]"))
+                {
+                    elemento.InnerText = decimal.Parse(elemento.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture).ToString(Formato(elemento.LocalName), CultureInfo.InvariantCulture);
+                }
+            }
             return doc;
+        }
+
+        /// <summary>The layout's form of a decimal: quantities up to 4 places, unit values up to 10, the CIDE's rate 4, other values 2, rates 2 to 4.</summary>
+        private static string Formato(string nome)
+        {
+            return nome[0] == 'q' ? "0.####" : nome.StartsWith("vUn") ? "0.##########" : nome == "vAliqProd" ? "0.0000" : nome[0] == 'v' ? "0.00" : "0.00##";
         }
     }
 }
