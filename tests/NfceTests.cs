@@ -171,6 +171,11 @@ namespace Tests
             Assert.Equal(new[] { "99888777000166", "Mercado Acao" }, new[] { inf.Dest.CNPJ, inf.Dest.XNome });
             Assert.Null(inf.Dest.EnderDest);
 
+            // A municipality without its state code fails that sale alone: the shared connection goes on.
+            Exec("UPDATE tsmun SET IDUF = ''");
+            cupom.CODCLI = 5;
+            Assert.Throws<FormatException>(() => Gerar(cupom, Item(10.0)));
+
             cupom.CODCLI = 1;
             Assert.Null(Gerar(cupom, Item(10.0)).Dest);
             cupom.CPF = "12345678909";

@@ -103,7 +103,7 @@ namespace DBNfce
                 cmd.Parameters.Add("?codimp", MySqlDbType.Int32).Value = Config.config.codImp;
                 cmd.Parameters.Add("?empresa", MySqlDbType.Int32).Value = Config.config.empresa;
 
-                var reader = cmd.ExecuteReader();
+                using var reader = cmd.ExecuteReader();
                 // Only the existence of a row matters, so the loop stops after the first read.
                 while (reader.Read())
                 {
@@ -175,7 +175,7 @@ namespace DBNfce
                 cmd.Parameters.Add("?codimp", MySqlDbType.Int32).Value = Config.config.codImp;
                 cmd.Parameters.Add("?empresa", MySqlDbType.Int32).Value = Config.config.empresa;
 
-                var reader = cmd.ExecuteReader();
+                using var reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
                     cupom = reader.GetInt32("NUMERO");
@@ -226,7 +226,7 @@ namespace DBNfce
                 cmd.Parameters.Add("?codimp", MySqlDbType.Int32).Value = Config.config.codImp;
                 cmd.Parameters.Add("?empresa", MySqlDbType.Int32).Value = Config.config.empresa;
 
-                var reader = cmd.ExecuteReader();
+                using var reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
 

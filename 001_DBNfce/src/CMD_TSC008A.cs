@@ -23,7 +23,7 @@ namespace DBNfce
                 // add SQL text.
                 cmd.CommandText = $"SELECT * FROM tsc008a WHERE EMPCOD = {Config.config.empresa}";
 
-                var reader = (cmd.ExecuteReader());
+                using var reader = (cmd.ExecuteReader());
                 // If several rows share EMPCOD, the last one read is returned.
                 while (reader.Read())
                 {

@@ -23,7 +23,7 @@ namespace DBNfce
                 var cmd = (db.CreateCommand());
                 cmd.CommandText = "SELECT CONSUM FROM tsl LIMIT 1";
 
-                var reader = (cmd.ExecuteReader());
+                using var reader = (cmd.ExecuteReader());
                 while (reader.Read())
                 {
                     consum = reader.GetInt32("CONSUM");
@@ -49,7 +49,7 @@ namespace DBNfce
                 var cmd = (db.CreateCommand());
                 cmd.CommandText = "SELECT VERSAO FROM tsl LIMIT 1";
 
-                var reader = (cmd.ExecuteReader());
+                using var reader = (cmd.ExecuteReader());
                 while (reader.Read())
                 {
                     versa = reader.GetString("VERSAO");

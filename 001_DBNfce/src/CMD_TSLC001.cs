@@ -24,7 +24,7 @@ namespace DBNfce
                 cmd.CommandText = $"SELECT * FROM tslc001 WHERE CLICOD = {codigo}";
 
 
-                var reader = (cmd.ExecuteReader());
+                using var reader = (cmd.ExecuteReader());
                 while (reader.Read())
                 {
                     // Every text column goes through GetString, so a NULL address or document
@@ -73,7 +73,7 @@ namespace DBNfce
                 cmd.Parameters.AddWithValue("?seqmun", seqmun);
 
 
-                var reader = (cmd.ExecuteReader());
+                using var reader = (cmd.ExecuteReader());
                 while (reader.Read())
                 {
                     // IDUF is read as a string and parsed, so a non-numeric value throws
@@ -104,7 +104,7 @@ namespace DBNfce
                 cmd.Parameters.AddWithValue("?seqmun", seqmun);
 
 
-                var reader = (cmd.ExecuteReader());
+                using var reader = (cmd.ExecuteReader());
                 while (reader.Read())
                 {
                     mun = int.Parse(reader.GetString("ID"));

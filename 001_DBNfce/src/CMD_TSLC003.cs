@@ -37,7 +37,7 @@ namespace DBNfce
                 cmd.CommandText = $"SELECT * FROM tslc003 WHERE CODIGO = {seq}";
 
 
-                var reader = (cmd.ExecuteReader());
+                using var reader = (cmd.ExecuteReader());
                 while (reader.Read())
                 {
                     tSLC003 = new TSLC003()

@@ -25,7 +25,7 @@ namespace DBNfce
                 cmd.CommandText = $"SELECT * FROM tslc005 WHERE CODIGO = {seq}";
 
 
-                var reader = (cmd.ExecuteReader());
+                using var reader = (cmd.ExecuteReader());
                 while (reader.Read())
                 {
                     tSLC005 = new TSLC005()

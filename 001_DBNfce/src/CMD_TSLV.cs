@@ -53,7 +53,7 @@ namespace DBNfce
                     cmd.Parameters.AddWithValue("?empresa", Config.config.empresa);
                 }
 
-                MySqlDataReader rdr = cmd.ExecuteReader();
+                using MySqlDataReader rdr = cmd.ExecuteReader();
                 while (rdr.Read())
                 {
                     // GetString, GetDouble and GetInt32 throw on NULL columns, so every column
@@ -107,7 +107,7 @@ namespace DBNfce
                 MySqlCommand cmd = db.CreateCommand();
                 cmd.CommandText = "SELECT * FROM tslv010 WHERE SEQ = @id AND NFCE = 1 AND SAT = 1";
                 cmd.Parameters.Add("@id", MySqlDbType.Int32).Value = id;
-                MySqlDataReader rdr = cmd.ExecuteReader();
+                using MySqlDataReader rdr = cmd.ExecuteReader();
                 while (rdr.Read())
                 {
                     cupom = new TSLV010
@@ -164,7 +164,7 @@ namespace DBNfce
                 MySqlCommand cmd = db.CreateCommand();
                 cmd.CommandText = "SELECT * FROM tslv011 WHERE CUPOM = ?cupom AND EXCLUI <> 'S'";
                 cmd.Parameters.Add("?cupom", MySqlDbType.Int32).Value = seq;
-                MySqlDataReader rdr = cmd.ExecuteReader();
+                using MySqlDataReader rdr = cmd.ExecuteReader();
                 while (rdr.Read())
                 {
                     produtos.Add(new TSLV011
@@ -247,7 +247,7 @@ namespace DBNfce
                     cmd.Parameters.AddWithValue("?empresa", Config.config.empresa);
                 }
 
-                MySqlDataReader rdr = cmd.ExecuteReader();
+                using MySqlDataReader rdr = cmd.ExecuteReader();
                 while (rdr.Read())
                 {
                     cupons.Add(new TSLV010
@@ -290,7 +290,7 @@ namespace DBNfce
                 MySqlCommand cmd = db.CreateCommand();
                 cmd.CommandText = "SELECT * FROM tslv010b WHERE SEQ010 = ?seq010";
                 cmd.Parameters.Add("?seq010", MySqlDbType.Int32).Value = seq;
-                MySqlDataReader rdr = cmd.ExecuteReader();
+                using MySqlDataReader rdr = cmd.ExecuteReader();
                 while (rdr.Read())
                 {
                     pagamentos.Add(new TSLV010B
@@ -359,7 +359,7 @@ namespace DBNfce
                     cmd.Parameters.AddWithValue("?empresa", Config.config.empresa);
                 }
 
-                MySqlDataReader rdr = cmd.ExecuteReader();
+                using MySqlDataReader rdr = cmd.ExecuteReader();
                 while (rdr.Read())
                 {
                     cupons.Add(new TSLV010
@@ -421,7 +421,7 @@ namespace DBNfce
                 MySqlCommand cmd = db.CreateCommand();
                 cmd.CommandText = "SELECT * FROM tslv010b WHERE SEQ010 = ?seq010";
                 cmd.Parameters.Add("?seq010", MySqlDbType.Int32).Value = seq;
-                MySqlDataReader rdr = cmd.ExecuteReader();
+                using MySqlDataReader rdr = cmd.ExecuteReader();
                 while (rdr.Read())
                 {
                     pagamentos.Add(new TSLV010B
@@ -586,7 +586,7 @@ namespace DBNfce
                 cmd.Connection = db.conn;
                 cmd.CommandText = "SELECT * FROM tslv010 WHERE CUPOM = ?cupom AND NFCE = 1 AND AUTORIZADO = 1";
                 cmd.Parameters.Add("?cupom", MySqlDbType.VarChar).Value = cupom;
-                MySqlDataReader rdr = cmd.ExecuteReader();
+                using MySqlDataReader rdr = cmd.ExecuteReader();
                 while (rdr.Read())
                 {
                     autorizado = true;
@@ -611,7 +611,7 @@ namespace DBNfce
                 string sql = "SHOW COLUMNS FROM " + tabela + " LIKE '" + campo + "'";
                 MySqlCommand cmd = db.CreateCommand();
                 cmd.CommandText = sql;
-                var rdr = cmd.ExecuteReader();
+                using var rdr = cmd.ExecuteReader();
                 // The reader has to be closed before the ALTER runs, because a connection allows
                 // only one open reader at a time.
                 bool retorno = rdr.HasRows;
@@ -637,7 +637,7 @@ namespace DBNfce
                 string sql = "SHOW COLUMNS FROM " + tabela + " LIKE '" + campo + "'";
                 MySqlCommand cmd = db.CreateCommand();
                 cmd.CommandText = sql;
-                var rdr = cmd.ExecuteReader();
+                using var rdr = cmd.ExecuteReader();
                 bool retorno = rdr.HasRows;
                 rdr.Close();
                 if (!retorno)
