@@ -44,9 +44,13 @@ namespace Tests
             TSLV010 cupom = Cupom(9.0);
             cupom.PORDES = 10;
             cupom.DESCONTO = 1.0;
-            InfNFe inf = Gerar(cupom, Item(3.33), Item(3.33), Item(3.34));
+            TSLV011[] itens = { Item(3.33), Item(3.33), Item(3.34) };
+            foreach (TSLV011 item in itens) { item.ALIICMS = 18; }
+            InfNFe inf = Gerar(cupom, itens);
             Assert.Equal(new[] { 0.33, 0.33, 0.34 }, inf.Det.Select(d => d.Prod.VDesc));
             Assert.Equal(1.0, inf.Total.ICMSTot.VDesc, 2);
+            // The base of the last item leaves out the remainder that it took too.
+            Assert.Equal(9.0, inf.Total.ICMSTot.VBC, 2);
 
             // 0.05 cannot take the remainder as last item: the 10.00 item moves to the end.
             cupom.DESCONTO = 1.05;
@@ -54,6 +58,19 @@ namespace Tests
             Assert.Equal(new[] { 0.05, 10.0 }, inf.Det.Select(d => d.Prod.VProd));
             Assert.Equal(new[] { 0.01, 1.04 }, inf.Det.Select(d => d.Prod.VDesc));
             Assert.Equal(new[] { 1, 2 }, inf.Det.Select(d => d.NItem));
+
+            // The item's own 1.00 discount counts once on the new pass.
+            TSLV011 cafe = Item(10.0);
+            cafe.TOTAL = 9.0;
+            cafe.DESCONTO = 1.0;
+            inf = Gerar(cupom, cafe, Item(0.05));
+            Assert.Equal(new[] { 0.01, 2.04 }, inf.Det.Select(d => d.Prod.VDesc));
+
+            // A value discount that no single item can take is spread over them.
+            cupom.PORDES = 0;
+            cupom.DESCONTO = 4.0;
+            inf = Gerar(cupom, Item(3.0), Item(3.0));
+            Assert.Equal(new[] { 2.99, 1.01 }, inf.Det.Select(d => d.Prod.VDesc));
         }
 
         [Fact]
@@ -98,6 +115,10 @@ namespace Tests
             Assert.Equal("06", inf.Det[1].Imposto.PIS.PISNT.CST);
             ICMSTot total = inf.Total.ICMSTot;
             Assert.Equal(new[] { 80.0, 14.4, 1.41, 6.51, 150.0 }, new[] { total.VBC, total.VICMS, total.VPIS, total.VCOFINS, total.VProd });
+
+            TSLV011 diesel = Item(6.0, "061", 2);
+            diesel.QBCMONORET = 2;
+            Assert.Equal(2m, Gerar(Cupom(12.0), diesel).Det[0].Imposto.ICMS.ICMS61.QBCMonoRet);
         }
 
         [Fact]
@@ -210,6 +231,11 @@ namespace Tests
             Assert.Throws<ArgumentNullException>(() => ChaveUtils.GerarChaveNFe(35, data, null, 65, 1, 123, 1, 1));
             Assert.Throws<ArgumentException>(() => ChaveUtils.GerarChaveNFe(35, data, "1122233300018", 65, 1, 123, 1, 1));
             Assert.Throws<InvalidOperationException>(() => ChaveUtils.GerarChaveNFe(35, data, Cnpj, 65, 1, 1000000000, 1, 1));
+
+            // The key's state is the company's.
+            Limpar();
+            Exec("UPDATE tsc008a SET CODUF = '41'");
+            Assert.StartsWith("NFe41", Gerar(Cupom(10.0), Item(10.0)).Id);
         }
     }
 }

@@ -87,9 +87,9 @@ namespace PelmeNo
             int numeroAleatorio = random.Next(0, 99999999);
             string cNF = numeroAleatorio.ToString("00000000");
 
-            // State code 35 and model 65 are fixed here, while CUF below comes from empresa.CODUF.
+            // The state code comes from empresa.CODUF, as CUF below, and model 65 is fixed here.
             // The check digit is computed by GerarChaveNFe.
-            string chaveNFe = ChaveUtils.GerarChaveNFe(35, //UF emitente
+            string chaveNFe = ChaveUtils.GerarChaveNFe(int.Parse(empresa.CODUF), //UF emitente
                                      DateTime.Now, //AAMM
                                      empresa.EMPCNPJ, //CNPJ emitente
                                      65, //65-NFCe
@@ -291,12 +291,19 @@ namespace PelmeNo
         /// Builds one Det per receipt item and fills the invoice totals. It spreads the receipt's
         /// percentage discount and surcharge across the items. The last item takes whatever is left
         /// over. If the leftover discount would not fit on the last item, the item list is
-        /// reordered and the whole pass runs again.
+        /// reordered and the whole pass runs again, or, when no single item can take it, the pass
+        /// runs again and spreads it over the items.
         /// </summary>
         private List<Det> CarregaProdutos()
         {
             List<Det> dets;
             bool novaIteracao = false;
+            // The stored TOTALs, before a pass overwrites them, so a restarted pass finds each item's
+            // own discount again.
+            Dictionary<TSLV011, double> totais = produtos.ToDictionary(p => p, p => p.TOTAL);
+            // A remainder of the receipt discount that no single item could take. The next pass
+            // spreads it over the items in order, each keeping a cent of its value.
+            long sobraDez = 0;
 
             // Every pass starts from zero and from the full receipt discount and surcharge, so a
             // restarted pass does not count values from the pass that was abandoned.
@@ -317,6 +324,7 @@ namespace PelmeNo
                 vCofTotal = 0d;
                 //Zerando IBS/CBS
                 vBcIbsCbs = 0d; vCbsTotal = 0d; vIbsMunTotal = 0d; vIbsUfTotal = 0d;
+                long sobraPassoDez = sobraDez;
 
                 dets = new List<Det>();
 
@@ -346,7 +354,7 @@ namespace PelmeNo
                     long descontoDez = (long)Math.Round(desconto * 100);
                     // The item's own discount is the gap between the gross value and the stored
                     // TOTAL. Example: 5.97 gross with TOTAL 5.50 gives 47 cents.
-                    long vDescDez = (long)Math.Round((vProd - produto.TOTAL) * 100);
+                    long vDescDez = (long)Math.Round((vProd - totais[produto]) * 100);
                     // The item's share of the receipt discount. Example: PORDES 10 on 5.97 gives
                     // 59.7, which rounds to 60 cents.
                     long vDescItemDez = (long)Math.Round((vProd * pordes) * 100);
@@ -388,6 +396,12 @@ namespace PelmeNo
                         descontoDez = Math.Max(0, descontoDez - vDescItemDez);
                         desconto = descontoDez / 100d;
                     }
+
+                    //Distribui a sobra que nenhum item comportou sozinho
+                    long parteDez = Math.Max(0, Math.Min(sobraPassoDez, vProdDez - V_DESCITEM_dez - 1));
+                    V_DESCITEM_dez += parteDez;
+                    sobraPassoDez -= parteDez;
+                    desconto = Math.Round(desconto - parteDez / 100d, 2);
 
                     //Le o valor do desconto em decimal
                     double vDescBol = V_DESCITEM_dez / 100d;
@@ -437,6 +451,9 @@ namespace PelmeNo
                                 // Leaves the for loop with novaIteracao still true, so the
                                 // do/while starts a new pass.
                                 if (novaIteracao) { break; }
+
+                                // No single item can take it: a new pass spreads it (once).
+                                if (sobraDez == 0 && Math.Round(desconto * 100) > 0) { sobraDez = (long)Math.Round(desconto * 100); novaIteracao = true; break; }
                             }
                             else
                             {
@@ -447,6 +464,7 @@ namespace PelmeNo
                                 V_DESCITEM_dez += vDescItemDezAjuste;
                                 desconto = 0;
                                 vDescBol = V_DESCITEM_dez / 100d;
+                                produto.TOTAL = Math.Round(vProd - vDescBol, 2);
                             }
                         }
 
@@ -847,7 +865,7 @@ namespace PelmeNo
                             {
                                 Orig = (OrigemMercadoria)origem,
                                 CST = cst,
-                                QBCMonoRet = decimal.One
+                                QBCMonoRet = (decimal)produto.QBCMONORET
                             };
                             break;
                         case "70":
