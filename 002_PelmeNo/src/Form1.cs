@@ -194,6 +194,7 @@ namespace PelmeNo
                 return;
             }
 
+            notifyIcon.Visible = false;
             if (t1 != null)
             {
                 t1.Stop();
@@ -676,6 +677,10 @@ exit
                                 CMD_TSLV.AutorizaCupomCanc(item.SEQ, "", "", "", CancelamentoNfce.Result.RetEvento[0].InfEvento.XMotivo, 0, "");
                                 break;
                         }
+                    }
+                    else
+                    {
+                        CMD_TSLV.AutorizaCupomCanc(item.SEQ, "", "", "", CancelamentoNfce.Result.XMotivo, 0, "");
                     }
                 }
             }
