@@ -401,7 +401,7 @@ namespace PelmeNo
                     long parteDez = Math.Max(0, Math.Min(sobraPassoDez, vProdDez - V_DESCITEM_dez - 1));
                     V_DESCITEM_dez += parteDez;
                     sobraPassoDez -= parteDez;
-                    desconto = Math.Round(desconto - parteDez / 100d, 2);
+                    desconto -= parteDez / 100d;
 
                     //Le o valor do desconto em decimal
                     double vDescBol = V_DESCITEM_dez / 100d;
