@@ -18,7 +18,7 @@ namespace DBNfce
             if (db.IsConnect())
             {
                  
-                var buscar = (db.CreateCommand());
+                var buscar = db.CreateCommand();
                 buscar.CommandText = "SHOW TABLES LIKE 'nnfce'";
 
                 // ExecuteScalar returns null when SHOW TABLES matches nothing, so a null result is
@@ -28,7 +28,7 @@ namespace DBNfce
                 {
                      
 
-                    var cmd = (db.CreateCommand());
+                    var cmd = db.CreateCommand();
                     cmd.CommandText = @"
                         CREATE TABLE nnfce (
                             SEQ INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
@@ -98,7 +98,7 @@ namespace DBNfce
             if (db.IsConnect())
             {
                 
-                var cmd = (db.CreateCommand());
+                var cmd = db.CreateCommand();
                 cmd.CommandText = @"SELECT * FROM nnfce WHERE CODIMP = ?codimp AND EMPRESA = ?empresa";
                 cmd.Parameters.Add("?codimp", MySqlDbType.Int32).Value = Config.config.codImp;
                 cmd.Parameters.Add("?empresa", MySqlDbType.Int32).Value = Config.config.empresa;
@@ -142,7 +142,7 @@ namespace DBNfce
             if (db.IsConnect())
             {
                  
-                var cmd = (db.CreateCommand());
+                var cmd = db.CreateCommand();
                 // This changes every row that matches the printer and company. If no row matches,
                 // nothing happens and no error is raised.
                 cmd.CommandText = "UPDATE nnfce SET NUMERO = ?numero WHERE CODIMP = ?codimp AND EMPRESA = ?empresa";
@@ -196,7 +196,7 @@ namespace DBNfce
             if (db.IsConnect())
             {
                 
-                var cmd = (db.CreateCommand());
+                var cmd = db.CreateCommand();
                 // The increment is done in SQL, so the value never makes a round trip through the
                 // client. Nothing happens when there is no counter row.
                 cmd.CommandText = "UPDATE nnfce SET NUMERO = (NUMERO + 1) WHERE CODIMP = ?codimp AND EMPRESA = ?empresa";

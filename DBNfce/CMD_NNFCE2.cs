@@ -17,7 +17,7 @@ namespace DBNfce
         {
             if (db.IsConnect())
             {
-                var buscar = (db.CreateCommand());
+                var buscar = db.CreateCommand();
                 buscar.CommandText = "SHOW TABLES LIKE 'nnfce2'";
 
                 // A null result means SHOW TABLES found no nnfce2 table.
@@ -26,7 +26,7 @@ namespace DBNfce
                 {
                      
 
-                    var cmd = (db.CreateCommand());
+                    var cmd = db.CreateCommand();
                     cmd.CommandText = @"
                         CREATE TABLE nnfce2 (
                             CODIGO INT NOT NULL AUTO_INCREMENT,
@@ -122,7 +122,7 @@ namespace DBNfce
             {
 
 
-                var cmd = (db.CreateCommand());
+                var cmd = db.CreateCommand();
                 // The key lookup does not filter by company or printer.
                 cmd.CommandText = "SELECT * FROM nnfce2 WHERE chave = @chave";
                 cmd.Parameters.Add("@chave", MySqlDbType.VarChar).Value = chave;

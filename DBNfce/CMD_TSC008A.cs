@@ -13,25 +13,25 @@ namespace DBNfce
         /// </summary>
         public static TSC008A BuscaEmpresa()
         {
-            TSC008A tSC008A = new TSC008A();
+            TSC008A empresa = new TSC008A();
 
             if (db.IsConnect())
             {
                  
-                var cmd = (db.CreateCommand());
+                var cmd = db.CreateCommand();
                 // The company code is an int taken from configuration, so interpolating it cannot
                 // add SQL text.
                 cmd.CommandText = $"SELECT * FROM tsc008a WHERE EMPCOD = {Config.config.empresa}";
 
-                using var reader = (cmd.ExecuteReader());
+                using var reader = cmd.ExecuteReader();
                 // If several rows share EMPCOD, the last one read is returned.
                 while (reader.Read())
                 {
-                    tSC008A = new TSC008A()
+                    empresa = new TSC008A()
                     {
                         EMPCOD = reader.GetInt32("EMPCOD"),
                         EMPNOM = reader.GetString("EMPNOM"),
-                        EMPCNPJ = (string)reader.GetString("EMPCNPJ"),
+                        EMPCNPJ = reader.GetString("EMPCNPJ"),
                         NRO_NF = reader.GetInt32("NRO_NF"),
                         SEQTS = reader.GetInt32("SEQTS"),
                         SERIENF = reader.GetString("SERIENF"),
@@ -58,7 +58,7 @@ namespace DBNfce
 
             }
 
-            return tSC008A;
+            return empresa;
 
         }
 

@@ -20,10 +20,10 @@ namespace DBNfce
             if (db.IsConnect())
             {
 
-                var cmd = (db.CreateCommand());
+                var cmd = db.CreateCommand();
                 cmd.CommandText = "SELECT CONSUM FROM tsl LIMIT 1";
 
-                using var reader = (cmd.ExecuteReader());
+                using var reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
                     consum = reader.GetInt32("CONSUM");
@@ -46,10 +46,10 @@ namespace DBNfce
             if (db.IsConnect())
             {
 
-                var cmd = (db.CreateCommand());
+                var cmd = db.CreateCommand();
                 cmd.CommandText = "SELECT VERSAO FROM tsl LIMIT 1";
 
-                using var reader = (cmd.ExecuteReader());
+                using var reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
                     versa = reader.GetString("VERSAO");

@@ -14,22 +14,22 @@ namespace DBNfce
         public static TSLC001 BuscarCliente(int codigo)
         {
 
-            TSLC001 tSLC001 = null;
+            TSLC001 cliente = null;
 
             if (db.IsConnect())
             {
 
                  
-                var cmd = (db.CreateCommand());
+                var cmd = db.CreateCommand();
                 cmd.CommandText = $"SELECT * FROM tslc001 WHERE CLICOD = {codigo}";
 
 
-                using var reader = (cmd.ExecuteReader());
+                using var reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
                     // Every text column goes through GetString, so a NULL address or document
                     // field throws rather than reading as empty.
-                    tSLC001 = new TSLC001()
+                    cliente = new TSLC001()
                     {
                         CLICOD = reader.GetInt32("CLICOD"),
                         CLINOM = reader.GetString("CLINOM"),
@@ -52,7 +52,7 @@ namespace DBNfce
 
             }
 
-            return tSLC001;
+            return cliente;
 
         }
 
@@ -68,12 +68,12 @@ namespace DBNfce
             {
 
                  
-                var cmd = (db.CreateCommand());
+                var cmd = db.CreateCommand();
                 cmd.CommandText = "SELECT * FROM tsmun WHERE ID = ?seqmun";
                 cmd.Parameters.AddWithValue("?seqmun", seqmun);
 
 
-                using var reader = (cmd.ExecuteReader());
+                using var reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
                     // IDUF is read as a string and parsed, so a non-numeric value throws
@@ -99,12 +99,12 @@ namespace DBNfce
             {
 
                  
-                var cmd = (db.CreateCommand());
+                var cmd = db.CreateCommand();
                 cmd.CommandText = "SELECT * FROM tsmun WHERE ID = ?seqmun";
                 cmd.Parameters.AddWithValue("?seqmun", seqmun);
 
 
-                using var reader = (cmd.ExecuteReader());
+                using var reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
                     mun = int.Parse(reader.GetString("ID"));

@@ -28,19 +28,19 @@ namespace DBNfce
         public static TSLC003 BuscaProduto(int seq)
         {
 
-            TSLC003 tSLC003 = null;
+            TSLC003 produto = null;
 
             if (db.IsConnect())
             {
                  
-                var cmd = (db.CreateCommand());
+                var cmd = db.CreateCommand();
                 cmd.CommandText = $"SELECT * FROM tslc003 WHERE CODIGO = {seq}";
 
 
-                using var reader = (cmd.ExecuteReader());
+                using var reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
-                    tSLC003 = new TSLC003()
+                    produto = new TSLC003()
                     {
                         CODIGO = reader.GetInt32("CODIGO"),
                         CODBAR = reader.GetString("CODBAR"),
@@ -64,7 +64,7 @@ namespace DBNfce
                 
             }
 
-            return tSLC003;
+            return produto;
         }
 
     }

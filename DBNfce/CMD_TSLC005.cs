@@ -14,21 +14,21 @@ namespace DBNfce
         public static TSLC005 BuscaFSATPagamento(int seq)
         {
 
-            TSLC005 tSLC005 = null;
+            TSLC005 pagamento = null;
 
 
 
             if (db.IsConnect())
             {
                  
-                var cmd = (db.CreateCommand());
+                var cmd = db.CreateCommand();
                 cmd.CommandText = $"SELECT * FROM tslc005 WHERE CODIGO = {seq}";
 
 
-                using var reader = (cmd.ExecuteReader());
+                using var reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
-                    tSLC005 = new TSLC005()
+                    pagamento = new TSLC005()
                     {
                         CODIGO = reader.GetInt32("CODIGO"),
                         DESCRICAO = reader.GetString("DESCRICAO"),
@@ -42,7 +42,7 @@ namespace DBNfce
 
             }
 
-            return tSLC005;
+            return pagamento;
         }
 
     }

@@ -620,9 +620,9 @@ namespace DBNfce
                 {
                     // The non-null empty default lets existing rows take the new column and keeps
                     // GetString in BuscaCupons from failing on NULL.
-                    string fff = "ALTER TABLE " + tabela + " ADD COLUMN " + campo + " VARCHAR(60) NOT NULL DEFAULT ''";
+                    string alterSql = "ALTER TABLE " + tabela + " ADD COLUMN " + campo + " VARCHAR(60) NOT NULL DEFAULT ''";
                     var cmd1 = db.CreateCommand();
-                    cmd1.CommandText = fff;
+                    cmd1.CommandText = alterSql;
                     cmd1.ExecuteNonQuery();
                 }
             }
@@ -643,9 +643,9 @@ namespace DBNfce
                 if (!retorno)
                 {
                     // The default of 0 keeps GetInt32 from failing on existing rows.
-                    string fff = "ALTER TABLE " + tabela + " ADD COLUMN " + campo + " INT NOT NULL DEFAULT 0";
+                    string alterSql = "ALTER TABLE " + tabela + " ADD COLUMN " + campo + " INT NOT NULL DEFAULT 0";
                     var cmd1 = db.CreateCommand();
-                    cmd1.CommandText = fff;
+                    cmd1.CommandText = alterSql;
                     cmd1.ExecuteNonQuery();
                 }
             }
