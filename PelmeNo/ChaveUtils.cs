@@ -21,7 +21,6 @@ namespace PelmeNo
 
             string cUFStr = cUF.ToString("00");
             string AAMM = data.ToString("yyMM");
-            string cnpjStr = cnpjDigits;
             string modeloStr = modelo.ToString("00");
             string serieStr = serie.ToString("000");
             string numeroStr = numero.ToString("000000000");
@@ -31,7 +30,7 @@ namespace PelmeNo
             var sb = new StringBuilder();
             sb.Append(cUFStr)
               .Append(AAMM)
-              .Append(cnpjStr)
+              .Append(cnpjDigits)
               .Append(modeloStr)
               .Append(serieStr)
               .Append(numeroStr)

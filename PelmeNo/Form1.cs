@@ -457,7 +457,6 @@ exit
 
 
                     var xmlDocument = xml.GerarXML();
-                    var innerXml = xmlDocument.OuterXml;
 
 
                     var chaveElement = xmlDocument.GetElementsByTagName("infNFe")[0];

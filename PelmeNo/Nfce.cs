@@ -92,11 +92,11 @@ namespace PelmeNo
             string chaveNFe = ChaveUtils.GerarChaveNFe(int.Parse(empresa.CODUF), //UF emitente
                                      DateTime.Now, //AAMM
                                      empresa.EMPCNPJ, //CNPJ emitente
-                                     65, //65-NFCe
+                                     (int)ModeloDFe.NFCe, //65-NFCe
                                      serie, //Série
                                      int.Parse(cupom.CUPOM), //Nº da nota
-                                     1, //tipo emissão normal
-                                     int.Parse(cNF) //Código numérico aleatório
+                                     (int)TipoEmissao.Normal, //tipo emissão normal
+                                     numeroAleatorio //Código numérico aleatório
                                                     //DV será calculado internamente
                                      );
 
@@ -331,7 +331,7 @@ namespace PelmeNo
                 for (int i = 0; i < produtos.Count; i++)
                 {
                     TSLV011 produto = produtos[i];
-                    TSLC003 produtoZero = DBNfce.CMD_TSLC003.BuscaProduto(produto.CODPROD);
+                    TSLC003 produtoCadastro = DBNfce.CMD_TSLC003.BuscaProduto(produto.CODPROD);
 
                     int nDet = i + 1;
                     // The stored CST is the origin digit followed by the tax code. Example: "000"
@@ -385,7 +385,7 @@ namespace PelmeNo
                         //Evirar que o desconto deduzido do produto seja maior que o valor do item
                         if (V_DESCITEM_dez + vDescItemDez > vProdDez)
                         {
-                            vDescItemDez = Math.Max(0, (int)(vProdDez - V_DESCITEM_dez));
+                            vDescItemDez = Math.Max(0, vProdDez - V_DESCITEM_dez);
                         }
 
                         //Acrescenta novo desconto ao acumulado
@@ -614,7 +614,7 @@ namespace PelmeNo
                             Comb = new List<Comb>(),
                             VDesc = vDescBol,
                             VOutro = vOutro,
-                            CBenef = produtoZero.CBENEF,
+                            CBenef = produtoCadastro.CBENEF,
                         },
                         Imposto = new Imposto
                         {
@@ -626,46 +626,46 @@ namespace PelmeNo
                     };
 
                     // Fuel data is added only for items with a fuel product code (CODANP).
-                    if (produtoZero.CODANP.Length > 0)
+                    if (produtoCadastro.CODANP.Length > 0)
                     {
                         var comb = new Comb
                         {
-                            CProdANP = produtoZero.CODANP,
-                            DescANP = TextoFiscal.LimparParaNFe(!string.IsNullOrEmpty(produtoZero.DESCANP) ? produtoZero.DESCANP : "GLP"),
+                            CProdANP = produtoCadastro.CODANP,
+                            DescANP = TextoFiscal.LimparParaNFe(!string.IsNullOrEmpty(produtoCadastro.DESCANP) ? produtoCadastro.DESCANP : "GLP"),
                             UFCons = (UFBrasil)int.Parse(empresa.CODUF)
                         };
 
                         // For this product code the gas percentages are sent. If all three are
                         // zero, PGLP defaults to 100.
-                        if (produtoZero.CODANP.Trim() == "210203001")
+                        if (produtoCadastro.CODANP.Trim() == "210203001")
                         {
-                            double pGLP = produtoZero.PGLP;
+                            double pGLP = produtoCadastro.PGLP;
 
-                            if (produtoZero.PGLP == 0d && produtoZero.PGNI == 0d && produtoZero.PGNN == 0d)
+                            if (produtoCadastro.PGLP == 0d && produtoCadastro.PGNI == 0d && produtoCadastro.PGNN == 0d)
                             {
                                 pGLP = 100;
                             }
 
                             comb.PGLP = pGLP;
-                            comb.VPart = produtoZero.VPART;
-                            comb.PGNi = produtoZero.PGNI;
-                            comb.PGNn = produtoZero.PGNN;
+                            comb.VPart = produtoCadastro.VPART;
+                            comb.PGNi = produtoCadastro.PGNI;
+                            comb.PGNn = produtoCadastro.PGNN;
 
-                            if (produtoZero.CODIF.Length > 0)
+                            if (produtoCadastro.CODIF.Length > 0)
                             {
-                                comb.CODIF = produtoZero.CODIF;
+                                comb.CODIF = produtoCadastro.CODIF;
                             }
                         }
 
-                        if (produtoZero.ALICIDE > 0)
+                        if (produtoCadastro.ALICIDE > 0)
                         {
                             // Example: vProd 100.00, BCCIDE 50 and ALICIDE 10 give a CIDE of 5.00.
-                            double vCIDE = vProd * (produtoZero.BCCIDE / 100d) * (produtoZero.ALICIDE / 100d);
+                            double vCIDE = vProd * (produtoCadastro.BCCIDE / 100d) * (produtoCadastro.ALICIDE / 100d);
 
                             comb.CIDE = new CIDE()
                             {
-                                QBCProd = produtoZero.BCCIDE,
-                                VAliqProd = produtoZero.ALICIDE,
+                                QBCProd = produtoCadastro.BCCIDE,
+                                VAliqProd = produtoCadastro.ALICIDE,
                                 VCIDE = vCIDE
                             };
                         }
