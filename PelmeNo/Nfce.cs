@@ -406,11 +406,6 @@ namespace PelmeNo
                     //Le o valor do desconto em decimal
                     double vDescBol = V_DESCITEM_dez / 100d;
 
-                    /*Alterado em 28/08/2023
-                     * reescrever o total do produto deduzindo o total de desconto
-                    */
-                    produto.TOTAL = Math.Round(vProd - vDescBol, 2);
-
                     /*Alterado em 26/04/2023
                      * Ajusta o desconto adequado para ficar menor ou igual ao valor do produto
                      */
@@ -453,7 +448,8 @@ namespace PelmeNo
                                 if (novaIteracao) { break; }
 
                                 // No single item can take it: a new pass spreads it (once).
-                                if (sobraDez == 0 && Math.Round(desconto * 100) > 0) { sobraDez = (long)Math.Round(desconto * 100); novaIteracao = true; break; }
+                                long restoDez = (long)Math.Round(desconto * 100);
+                                if (sobraDez == 0 && restoDez > 0) { sobraDez = restoDez; novaIteracao = true; break; }
                             }
                             else
                             {
@@ -464,7 +460,6 @@ namespace PelmeNo
                                 V_DESCITEM_dez += vDescItemDezAjuste;
                                 desconto = 0;
                                 vDescBol = V_DESCITEM_dez / 100d;
-                                produto.TOTAL = Math.Round(vProd - vDescBol, 2);
                             }
                         }
 
@@ -472,6 +467,11 @@ namespace PelmeNo
                         // reorder ends the do/while.
                         novaIteracao = false;
                     }
+
+                    /*Alterado em 28/08/2023
+                     * reescrever o total do produto deduzindo o total de desconto
+                    */
+                    produto.TOTAL = Math.Round(vProd - vDescBol, 2);
 
                     //Soma aos totais
                     if (vDescBol > 0) { vDesc += vDescBol; }
